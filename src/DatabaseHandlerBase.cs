@@ -2,6 +2,7 @@ using System;
 using System.Data.SQLite;
 using System.IO;
 using System.Reflection;
+using DatabaseHandler.Properties;
 
 namespace DatabaseHandler
 {

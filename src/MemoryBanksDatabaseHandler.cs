@@ -3,6 +3,7 @@ using System.Data.SQLite;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using DatabaseHandler.Properties;
 
 namespace DatabaseHandler
 {
@@ -51,7 +52,7 @@ namespace DatabaseHandler
 			var dbName = ResourcePath + DATABASE;
 			if (!File.Exists(dbName))
 				throw new FileNotFoundException(Strings.DatabaseNotFounded, dbName);
-			var cs = string.Format(CultureInfo.InvariantCulture, "Data Source={0};PRAGMA key={1}; Preparestmt Threads=10; Cache Size=1000000 Journal Mode=memory", dbName, DBPASS);
+			var cs = string.Format(CultureInfo.InvariantCulture, "Data Source={0};PRAGMA key={1}; Preparestmt Threads=10; Cache Size=1000000; Journal Mode=memory", dbName, DBPASS);
 			_connection = OpenDbConnection(cs);
 		}
 

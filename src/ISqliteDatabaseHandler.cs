@@ -1,0 +1,9 @@
+namespace DatabaseHandler
+{
+    /// <summary>
+    /// Marks the handler of the device database.
+    /// </summary>
+    public interface ISqliteDatabaseHandler
+    {
+    }
+}
