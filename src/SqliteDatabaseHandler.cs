@@ -227,7 +227,7 @@ namespace DatabaseHandler
             // quotes keeps the protocol inside its literal. A null protocol becomes '' and matches
             // only an empty protocol.
             stringBuilder.Append(string.Format("AND DC.DeviceId={0} AND DC.Protocol='{1}' ", deviceId, protocol?.Replace("'", "''")));
-            stringBuilder.Append("AND CA.NotUsedAnymore=0 AND F.Delete=0 AND DCA.CapabilityAccessId=CA.Nr ");
+            stringBuilder.Append("AND CA.NotUsedAnymore=0 AND F.[Delete]=0 AND DCA.CapabilityAccessId=CA.Nr ");
             stringBuilder.Append("AND CA.AccessId=A.Nr AND A.AccessLevel=2 AND C.Nr = CA.CapabilityId;");
 
             // SandDatabase reads the columns Feature, Version, AccessLevel, Value and Desig by
@@ -246,7 +246,7 @@ namespace DatabaseHandler
             StringBuilder stringBuilder = new StringBuilder();
             // Doubling single quotes keeps the protocol inside its SQL literal, for example O'X
             // becomes 'O''X'.
-            stringBuilder.Append(string.Format("SELECT A.Feature, A.Version, C.AccessLevel, E.Value FROM Feature as A, SoftFeature as B, Access as A, DeviceCapability as C, Device as D, CapabilityAccess as E, DeviceCapabilityAccess as F, DeviceCapabilityParameter as G LEFT OUTER JOIN Enumeration as H ON G.EnumId = H.Nr WHERE A.Nr=F.SoftFeatureId AND B.Nr=F.SoftFeatureId AND F.DeviceCapabilityId=C.Nr AND C.DeviceId={0} AND C.Protocol='{1}' AND E.NotUsedAnymore=0 AND A.Delete=0 AND F.CapabilityAccessId=E.Nr AND E.AccessId=A.Nr AND C.Nr=G.DeviceCapabilityId AND E.CapabilityId=D.Nr ORDER BY C.Nr;", deviceId, protocol?.Replace("'", "''")));
+            stringBuilder.Append(string.Format("SELECT A.Feature, A.Version, C.AccessLevel, E.Value FROM Feature as A, SoftFeature as B, Access as A, DeviceCapability as C, Device as D, CapabilityAccess as E, DeviceCapabilityAccess as F, DeviceCapabilityParameter as G LEFT OUTER JOIN Enumeration as H ON G.EnumId = H.Nr WHERE A.Nr=F.SoftFeatureId AND B.Nr=F.SoftFeatureId AND F.DeviceCapabilityId=C.Nr AND C.DeviceId={0} AND C.Protocol='{1}' AND E.NotUsedAnymore=0 AND A.[Delete]=0 AND F.CapabilityAccessId=E.Nr AND E.AccessId=A.Nr AND C.Nr=G.DeviceCapabilityId AND E.CapabilityId=D.Nr ORDER BY C.Nr;", deviceId, protocol?.Replace("'", "''")));
 
             return SandDatabase(stringBuilder.ToString(), this._connection);
         }
@@ -630,7 +630,7 @@ namespace DatabaseHandler
             // NotUsedAnymore or Delete. Feature and device parameters use AccessLevel 2 instead.
             stringBuilder.Append("AND Capability.TestLevel = 0 ");
             stringBuilder.Append("AND CapabilityAccess.NotUsedAnymore = 0 ");
-            stringBuilder.Append("AND Access.Delete = 0 ");
+            stringBuilder.Append("AND Access.[Delete] = 0 ");
             stringBuilder.Append("AND Access.AccessLevel = 1;");
 
             SQLiteCommand command = new SQLiteCommand(stringBuilder.ToString(), this._connection);
@@ -682,7 +682,7 @@ namespace DatabaseHandler
             stringBuilder.Append("WHERE Capability.Device = :deviceId ");
             stringBuilder.Append("AND Capability.TestLevel = 0 ");
             stringBuilder.Append("AND CapabilityAccess.NotUsedAnymore = 0 ");
-            stringBuilder.Append("AND Access.Delete = 0 ");
+            stringBuilder.Append("AND Access.[Delete] = 0 ");
             stringBuilder.Append("AND Access.AccessLevel = 2;");
 
             SQLiteCommand command = new SQLiteCommand(stringBuilder.ToString(), this._connection);
@@ -733,7 +733,7 @@ namespace DatabaseHandler
             stringBuilder.Append("INNER JOIN Feature ON Access.Feature = Feature.Nr ");
             stringBuilder.Append("WHERE DeviceCapability.DeviceId = :deviceId ");
             stringBuilder.Append("AND CapabilityAccess.NotUsedAnymore = 0 ");
-            stringBuilder.Append("AND Access.Delete = 0 ");
+            stringBuilder.Append("AND Access.[Delete] = 0 ");
             stringBuilder.Append("AND Access.AccessLevel = 2;");
 
             SQLiteCommand command = new SQLiteCommand(stringBuilder.ToString(), this._connection);
@@ -989,7 +989,7 @@ namespace DatabaseHandler
                 stringBuilder.Append("AND DeviceCapability.TestLevel = 0 ");
                 stringBuilder.Append("AND DeviceCapability.DeviceId = :deviceId ");
                 stringBuilder.Append("AND CapabilityAccess.NotUsedAnymore = 0 ");
-                stringBuilder.Append("AND Access.Delete = 0 ");
+                stringBuilder.Append("AND Access.[Delete] = 0 ");
                 // Firmware update levels are looked up at AccessLevel 3, unlike the access levels
                 // (1) and the parameters (2).
                 stringBuilder.Append("AND Access.AccessLevel = 3 ");
