@@ -934,9 +934,9 @@ namespace DatabaseHandler
             StringBuilder stringBuilder = new StringBuilder();
             stringBuilder.Append("SELECT * FROM DeviceCapability INNER JOIN DeviceCapabilityAccess ON ");
             stringBuilder.Append("(DeviceCapability.nr=DeviceCapabilityAccess.DeviceCapabilityId) ");
-            // The feature name is compared with DeviceCapabilityAccess.SoftFeatureId. Only
-            // capabilities with type 0 and test level 0 count.
-            stringBuilder.Append("WHERE DeviceCapability.deviceId=:deviceId AND DeviceCapabilityAccess.SoftFeatureId = :featureName AND DeviceCapability.CapabilityType=0 AND DeviceCapability.TestLevel=0;");
+            // The feature name is matched through the Feature table. Only capabilities with type 0
+            // and test level 0 count.
+            stringBuilder.Append("WHERE DeviceCapability.deviceId=:deviceId AND DeviceCapabilityAccess.SoftFeatureId IN (SELECT Nr FROM Feature WHERE Feature = :featureName) AND DeviceCapability.CapabilityType=0 AND DeviceCapability.TestLevel=0;");
 
             SQLiteCommand command = new SQLiteCommand(stringBuilder.ToString(), this._connection);
 
@@ -985,7 +985,7 @@ namespace DatabaseHandler
                 bool dataExist = false;
                 StringBuilder stringBuilder = new StringBuilder();
                 stringBuilder.Append("SELECT Level.Nr, Level.Password FROM DeviceCapabilityAccessParameter, DeviceCapability, DeviceCapabilityAccess, CapabilityAccess, Access, Level ");
-                stringBuilder.Append("WHERE Access.feature = :feature ");
+                stringBuilder.Append("WHERE Access.feature IN (SELECT Nr FROM Feature WHERE Feature = :feature) ");
                 stringBuilder.Append("AND DeviceCapability.TestLevel = 0 ");
                 stringBuilder.Append("AND DeviceCapability.DeviceId = :deviceId ");
                 stringBuilder.Append("AND CapabilityAccess.NotUsedAnymore = 0 ");
@@ -993,8 +993,7 @@ namespace DatabaseHandler
                 // Firmware update levels are looked up at AccessLevel 3, unlike the access levels
                 // (1) and the parameters (2).
                 stringBuilder.Append("AND Access.AccessLevel = 3 ");
-                stringBuilder.Append("AND DeviceCapabilityAccessParameter.DeviceCapabilityId = DeviceCapabilityAccess.Nr ");
-                stringBuilder.Append("AND DeviceCapabilityAccessParameter.CapabilityId = DeviceCapability.Nr ");
+                stringBuilder.Append("AND DeviceCapabilityAccess.DeviceCapabilityId = DeviceCapability.Nr ");
                 stringBuilder.Append("AND DeviceCapabilityAccessParameter.CapabilityId = DeviceCapabilityAccess.Nr ");
                 stringBuilder.Append("AND DeviceCapabilityAccess.CapabilityAccessId = CapabilityAccess.Nr ");
                 stringBuilder.Append("AND CapabilityAccess.AccessId = Access.Nr ");

@@ -76,6 +76,7 @@ namespace DatabaseHandler.Tests
                 Insert(c, "DeviceCapabilityAccess", 11, 1, 3, 5);
                 Insert(c, "DeviceCapabilityAccess", 12, 1, 4, 4);
                 Insert(c, "DeviceCapabilityAccess", 14, 2, 1, 3);
+                Insert(c, "DeviceCapabilityAccess", 15, 2, 3, 5);
                 Insert(c, "DeviceCapabilityAccessParameter", 10, 3, 2);
                 Insert(c, "DeviceCapabilityAccessParameter", 11, 1, 3);
                 Insert(c, "DeviceCapabilityAccessParameter", 12, 2, 2);
