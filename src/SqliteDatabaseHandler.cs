@@ -217,8 +217,8 @@ namespace DatabaseHandler
         public DataTable GetFeaturesForDeviceEngineering(int deviceId, string protocol)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append("SELECT A.Feature, A.Version, C.AccessLevel, E.Value ");
-            stringBuilder.Append("FROM Feature as F, SoftFeature as SF, Access as A, DeviceCapability as DC, Device as D, CapabilityAccess as CA, DeviceCapabilityAccess as DCA ");
+            stringBuilder.Append("SELECT F.Feature, SF.Version, C.AccessLevel, E.Value, E.Desig ");
+            stringBuilder.Append("FROM Feature as F, SoftFeature as SF, Access as A, DeviceCapability as DC, Capability as C, CapabilityAccess as CA, DeviceCapabilityAccess as DCA ");
             stringBuilder.Append("LEFT OUTER JOIN DeviceCapabilityParameter as DP ON DC.Nr=DP.DeviceCapabilityId ");
             stringBuilder.Append("LEFT OUTER JOIN Enumeration as E ON DP.EnumId = E.Nr ");
             stringBuilder.Append("WHERE F.Nr=DCA.SoftFeatureId AND SF.Nr=DCA.SoftFeatureId ");
@@ -246,7 +246,7 @@ namespace DatabaseHandler
             StringBuilder stringBuilder = new StringBuilder();
             // Doubling single quotes keeps the protocol inside its SQL literal, for example O'X
             // becomes 'O''X'.
-            stringBuilder.Append(string.Format("SELECT A.Feature, A.Version, C.AccessLevel, E.Value FROM Feature as A, SoftFeature as B, Access as A, DeviceCapability as C, Device as D, CapabilityAccess as E, DeviceCapabilityAccess as F, DeviceCapabilityParameter as G LEFT OUTER JOIN Enumeration as H ON G.EnumId = H.Nr WHERE A.Nr=F.SoftFeatureId AND B.Nr=F.SoftFeatureId AND F.DeviceCapabilityId=C.Nr AND C.DeviceId={0} AND C.Protocol='{1}' AND E.NotUsedAnymore=0 AND A.[Delete]=0 AND F.CapabilityAccessId=E.Nr AND E.AccessId=A.Nr AND C.Nr=G.DeviceCapabilityId AND E.CapabilityId=D.Nr ORDER BY C.Nr;", deviceId, protocol?.Replace("'", "''")));
+            stringBuilder.Append(string.Format("SELECT A.Feature, B.Version, C.AccessLevel, H.Value, H.Desig FROM Feature as A, SoftFeature as B, Access as AC, DeviceCapability as C, Capability as D, CapabilityAccess as E, DeviceCapabilityAccess as F, DeviceCapabilityParameter as G LEFT OUTER JOIN Enumeration as H ON G.EnumId = H.Nr WHERE A.Nr=F.SoftFeatureId AND B.Nr=F.SoftFeatureId AND F.DeviceCapabilityId=C.Nr AND C.DeviceId={0} AND C.Protocol='{1}' AND E.NotUsedAnymore=0 AND A.[Delete]=0 AND F.CapabilityAccessId=E.Nr AND E.AccessId=AC.Nr AND C.Nr=G.DeviceCapabilityId AND E.CapabilityId=D.Nr ORDER BY C.Nr;", deviceId, protocol?.Replace("'", "''")));
 
             return SandDatabase(stringBuilder.ToString(), this._connection);
         }

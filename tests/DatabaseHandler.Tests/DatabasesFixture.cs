@@ -54,10 +54,10 @@ namespace DatabaseHandler.Tests
                 Insert(c, "Access", 4, 4, 2, 1);
                 Insert(c, "Access", 5, 3, 3, 0);
                 Insert(c, "Access", 6, 2, 2, 0);
-                Insert(c, "Capability", 1, 1, 0, 7);
+                Insert(c, "Capability", 5, 1, 0, 7);
                 for (int access = 1; access <= 6; access++)
                 {
-                    Insert(c, "CapabilityAccess", access, 1, access, access == 1 ? 1 : access == 5 ? 3 : 2, 0);
+                    Insert(c, "CapabilityAccess", access, 5, access, access == 1 ? 1 : access == 5 ? 3 : 2, 0);
                 }
 
                 Insert(c, "Parameters", 1, "Baud", "9600");
