@@ -377,9 +377,9 @@ namespace DatabaseHandler
                 dataRow["DriverDesignation"] = dataReader["DriverDesignation"].Equals(DBNull.Value) ? "<not applicable>" : dataReader["DriverDesignation"];
                 dataRow["LicenseFeature"] = dataReader["LicenseFeature"];
                 dataRow["SupportedProfile"] = dataReader["SupportedProfile"];
-                // A driver with no device or data container has a NULL LastModified, and
-                // Convert.ToDateTime turns DBNull into DateTime.MinValue, not null.
-                dataRow["LastModified"] = System.Convert.ToDateTime(dataReader["LastModified"]);
+                // A driver with no device or data container has a NULL LastModified, which is
+                // listed as DateTime.MinValue, not null.
+                dataRow["LastModified"] = dataReader["LastModified"].Equals(DBNull.Value) ? DateTime.MinValue : System.Convert.ToDateTime(dataReader["LastModified"]);
 
                 dataTable.Rows.Add(dataRow);
             }
@@ -447,7 +447,7 @@ namespace DatabaseHandler
                 dataRow["DriverDesignation"] = dataReader["DriverDesignation"].Equals(DBNull.Value) ? "<not applicable>" : dataReader["DriverDesignation"];
                 dataRow["LicenseFeature"] = dataReader["LicenseFeature"];
                 dataRow["SupportedProfile"] = dataReader["SupportedProfile"];
-                dataRow["LastModified"] = System.Convert.ToDateTime(dataReader["LastModified"]);
+                dataRow["LastModified"] = dataReader["LastModified"].Equals(DBNull.Value) ? DateTime.MinValue : System.Convert.ToDateTime(dataReader["LastModified"]);
                 // Feature stays DBNull for drivers with no FeatureId.
                 dataRow["Feature"] = dataReader["Feature"];
 
