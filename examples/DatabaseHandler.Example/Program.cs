@@ -16,31 +16,33 @@ namespace DatabaseHandler.Example
         /// </summary>
         public static void Main()
         {
-            string tables = Path.Combine(AppContext.BaseDirectory, "DbTables");
+            File.Delete(Path.ChangeExtension(DatabaseFiles.MemoryBanks, ".db3"));
+            Console.WriteLine("ValidateDatabaseConnections, no memory bank file: " + DatabaseHandler.ValidateDatabaseConnections());
 
-            using (SQLiteConnection devices = Create(Path.Combine(tables, "database", "database.sql"), "Password=MWSharpTest!"))
+            using (SQLiteConnection devices = DatabaseFiles.Create(DatabaseFiles.Devices))
             {
-                Insert(devices, "DataContainer", 1, "1.0", Encoding.ASCII.GetBytes("DeviceA.hex"), new DateTime(2026, 1, 2));
-                Insert(devices, "Device", 1, "DeviceA", "1.0", "SCI", 1, null, 1, Encoding.UTF8.GetBytes("DeviceA.diag"));
+                DatabaseFiles.Insert(devices, "DataContainer", 1, "1.0", Encoding.ASCII.GetBytes("DeviceA.hex"), new DateTime(2026, 1, 2));
+                DatabaseFiles.Insert(devices, "Device", 1, "DeviceA", "1.0", "SCI", 1, null, 1, Encoding.UTF8.GetBytes("DeviceA.diag"));
             }
 
-            using (SQLiteConnection memoryBanks = Create(Path.Combine(tables, "database.sql"), string.Empty))
+            using (SQLiteConnection memoryBanks = DatabaseFiles.Create(DatabaseFiles.MemoryBanks))
             {
-                Insert(memoryBanks, "MEMORY_BANKS", 1, 2, 0, 1);
-                Insert(memoryBanks, "REGISTERS", 1, 2, 0, "SerialNumber", 16, 4);
+                DatabaseFiles.Insert(memoryBanks, "MEMORY_BANKS", 1, 2, 0, 1);
+                DatabaseFiles.Insert(memoryBanks, "REGISTERS", 1, 2, 0, "SerialNumber", 16, 4);
             }
 
             Console.WriteLine("ValidateDatabaseConnections: " + DatabaseHandler.ValidateDatabaseConnections());
 
             SqliteDatabaseHandler handler = SqliteDatabaseHandler.Instance;
             int deviceId = handler.GetDeviceIdByName("DeviceA");
-            Console.WriteLine("GetDeviceIdByName(DeviceA): " + deviceId);
+            Console.WriteLine("GetDeviceIdByName(DeviceA): {0}, (Unknown): {1}", deviceId, handler.GetDeviceIdByName("Unknown"));
             var container = handler.GetDeviceIdAndDataContainerFile("DeviceA", "1.0", "SCI").Rows[0];
             Console.WriteLine("GetDeviceIdAndDataContainerFile: ID {0}, DataFile {1}, AccessLevel {2}", container["ID"], container["DataFile"], container["AccessLevel"] is DBNull ? "none" : container["AccessLevel"]);
             DatabaseDeviceInfo info = handler.GetDeviceInformationByDeviceId(deviceId);
             Console.WriteLine("GetDeviceInformationByDeviceId: {0} {1} {2}", info.Name, info.Version, info.Protocol);
             Console.WriteLine("IsDevicePresent: " + handler.IsDevicePresent(deviceId));
             Console.WriteLine("GetDiagnosticsFileForDevice: " + handler.GetDiagnosticsFileForDevice(deviceId));
+            Console.WriteLine("GetQueryResult(SELECT COUNT(*) FROM Device): " + handler.GetQueryResult("SELECT COUNT(*) FROM Device;").ExecuteScalar());
 
             IMemoryBanksDatabaseHandler memoryBanksHandler = MemoryBanksDatabaseHandler.Instance;
             Console.WriteLine("CheckIfMemoryBankIsSupported(1, 2, 0): " + memoryBanksHandler.CheckIfMemoryBankIsSupported(1, 2, 0));
@@ -49,36 +51,14 @@ namespace DatabaseHandler.Example
 
             handler.Dispose();
             memoryBanksHandler.Dispose();
-        }
-
-        /// <summary>
-        /// Creates the database file named after its schema script, anew, and runs the script on it.
-        /// </summary>
-        private static SQLiteConnection Create(string script, string password)
-        {
-            string file = Path.ChangeExtension(script, ".db3");
-            File.Delete(file);
-            var connection = new SQLiteConnection("Data Source=" + file + ";" + password);
-            connection.Open();
-            new SQLiteCommand(File.ReadAllText(script), connection).ExecuteNonQuery();
-            return connection;
-        }
-
-        /// <summary>
-        /// Adds one row, its values bound as parameters.
-        /// </summary>
-        private static void Insert(SQLiteConnection connection, string table, params object[] values)
-        {
-            var command = new SQLiteCommand(connection);
-            string[] names = new string[values.Length];
-            for (int i = 0; i < values.Length; i++)
+            try
             {
-                names[i] = "@p" + i;
-                command.Parameters.AddWithValue(names[i], values[i] ?? DBNull.Value);
+                SqliteDatabaseHandler.Instance.GetDiagnosticsFileForDevice(deviceId);
             }
-
-            command.CommandText = string.Format("INSERT INTO {0} VALUES ({1});", table, string.Join(", ", names));
-            command.ExecuteNonQuery();
+            catch (Exception e)
+            {
+                Console.WriteLine("After Dispose: " + e.Message);
+            }
         }
     }
 }

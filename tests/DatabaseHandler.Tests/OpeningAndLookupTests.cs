@@ -1,5 +1,6 @@
 namespace DatabaseHandler.Tests
 {
+    using Example;
     using System;
     using System.Data;
     using System.IO;
@@ -14,7 +15,7 @@ namespace DatabaseHandler.Tests
         [Fact]
         public void ValidateDatabaseConnectionsIsFalseOnlyWhileAFileIsMissing()
         {
-            string memoryBanks = Path.Combine(DatabasesFixture.Tables, "database.db3");
+            string memoryBanks = Path.ChangeExtension(DatabaseFiles.MemoryBanks, ".db3");
             File.Move(memoryBanks, memoryBanks + ".away");
             try
             {
