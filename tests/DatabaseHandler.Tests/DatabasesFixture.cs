@@ -42,10 +42,10 @@ namespace DatabaseHandler.Tests
                 DatabaseFiles.Insert(c, "ProcessBlockFile", 1, "trace.pb");
                 DatabaseFiles.Insert(c, "ProcessBlockFile", 2, "loader.pb");
 
-                // Access: Nr, Feature, AccessLevel, Delete.
                 DatabaseFiles.Insert(c, "Level", 1, "pw1");
                 DatabaseFiles.Insert(c, "Level", 2, "pw2");
                 DatabaseFiles.Insert(c, "Level", 3, "fwpw");
+                // Access: Nr, Feature, AccessLevel, Delete.
                 DatabaseFiles.Insert(c, "Access", 1, 1, 1, 0);
                 DatabaseFiles.Insert(c, "Access", 2, 4, 1, 1);
                 DatabaseFiles.Insert(c, "Access", 3, 1, 2, 0);
