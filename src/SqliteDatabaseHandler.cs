@@ -950,9 +950,8 @@ namespace DatabaseHandler
             if (dataReader.Read())
             {
                 // Only the first matching row decides the result, and support means its
-                // LicenseLevel is 0. A NULL LicenseLevel makes Convert.ToInt32 return 0, so it
-                // also counts as supported.
-                exist = Convert.ToInt32(dataReader["LicenseLevel"]) == 0;
+                // LicenseLevel is 0. A NULL LicenseLevel also counts as supported.
+                exist = dataReader["LicenseLevel"] == DBNull.Value || Convert.ToInt32(dataReader["LicenseLevel"]) == 0;
             }
             else
             {

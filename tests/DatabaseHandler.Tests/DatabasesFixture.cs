@@ -68,6 +68,7 @@ namespace DatabaseHandler.Tests
                 DatabaseFiles.Insert(c, "DeviceCapability", 1, 1, "SCI", 0, 0, 4, 0);
                 DatabaseFiles.Insert(c, "DeviceCapability", 2, 2, "SCI", 0, 0, 4, 0);
                 DatabaseFiles.Insert(c, "DeviceCapability", 3, 1, "SCI", 1, 0, 5, 0);
+                DatabaseFiles.Insert(c, "DeviceCapability", 4, 3, "LIN", 0, 0, 4, null);
                 // DeviceCapabilityAccess: Nr, DeviceCapabilityId, SoftFeatureId, CapabilityAccessId.
                 DatabaseFiles.Insert(c, "DeviceCapabilityAccess", 9, 3, 2, 6);
                 DatabaseFiles.Insert(c, "DeviceCapabilityAccess", 10, 1, 1, 3);
@@ -75,6 +76,7 @@ namespace DatabaseHandler.Tests
                 DatabaseFiles.Insert(c, "DeviceCapabilityAccess", 12, 1, 4, 4);
                 DatabaseFiles.Insert(c, "DeviceCapabilityAccess", 14, 2, 1, 3);
                 DatabaseFiles.Insert(c, "DeviceCapabilityAccess", 15, 2, 3, 5);
+                DatabaseFiles.Insert(c, "DeviceCapabilityAccess", 16, 4, 1, 3);
                 DatabaseFiles.Insert(c, "DeviceCapabilityAccessParameter", 10, 3, 2);
                 DatabaseFiles.Insert(c, "DeviceCapabilityAccessParameter", 11, 1, 3);
                 DatabaseFiles.Insert(c, "DeviceCapabilityAccessParameter", 12, 2, 2);

@@ -16,6 +16,10 @@ namespace DatabaseHandler.Tests
             handler.GetDeviceProperties(1, out bool traceability, out bool readoutProtection, out bool firmwareUpdate);
             Assert.Equal((true, false, true), (traceability, readoutProtection, firmwareUpdate));
 
+            // Device 3's Traceability capability has no license level, which counts as supported.
+            handler.GetDeviceProperties(3, out traceability, out readoutProtection, out firmwareUpdate);
+            Assert.Equal((true, false, false), (traceability, readoutProtection, firmwareUpdate));
+
             Assert.True(handler.GetFirmwareUpdateAccessLevel(1, out int levelId, out string password));
             Assert.Equal((3, "fwpw"), (levelId, password));
 
