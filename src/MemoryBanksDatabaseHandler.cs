@@ -57,14 +57,14 @@ namespace DatabaseHandler
 		}
 
 		/// <summary>
-		/// Clearing the static field lets the next Instance call build a fresh handler. Calling
-		/// this before ValidateDatabaseConnection throws, because the connection is still null.
+		/// Clearing the static field lets the next Instance call build a fresh handler, also when
+		/// no connection was ever opened.
 		/// </summary>
 		public void Dispose()
 		{
-			if (_connection.State != System.Data.ConnectionState.Closed)
+			if (_connection != null && _connection.State != System.Data.ConnectionState.Closed)
 				_connection.Close();
-			_connection.Dispose();
+			_connection?.Dispose();
 
 			_instance = null;
 		}

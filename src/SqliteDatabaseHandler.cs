@@ -761,14 +761,14 @@ namespace DatabaseHandler
         /// </summary>
         public void Dispose()
         {
-            // Calling this before ValidateDatabaseConnection throws NullReferenceException,
-            // because _connection is still null.
-            if (this._connection.State != ConnectionState.Closed)
+            // Before ValidateDatabaseConnection there is no connection, and only the singleton is
+            // cleared.
+            if (this._connection != null && this._connection.State != ConnectionState.Closed)
             {
                 this._connection.Close();
             }
 
-            this._connection.Dispose();
+            this._connection?.Dispose();
             // Clearing the singleton lets the next Instance call build a fresh handler, which
             // needs ValidateDatabaseConnection again.
             _instance = null;
