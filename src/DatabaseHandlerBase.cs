@@ -39,14 +39,14 @@ namespace DatabaseHandler
 		/// </summary>
 		protected void ClearTableData(SQLiteConnection connection, string tableName)
 		{
-			SQLiteCommand command = new SQLiteCommand(connection);
+			using SQLiteCommand command = new SQLiteCommand(connection);
 			command.CommandText = string.Format("DELETE FROM {0}", tableName);
 			command.ExecuteNonQuery();
 		}
 
 		protected int ExecuteCommandQuery(SQLiteConnection connection, string query)
 		{
-			SQLiteCommand command = new SQLiteCommand(connection);
+			using SQLiteCommand command = new SQLiteCommand(connection);
 			command.CommandText = query;
 			return command.ExecuteNonQuery();
 		}

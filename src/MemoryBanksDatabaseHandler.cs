@@ -133,12 +133,11 @@ namespace DatabaseHandler
 
 			ParameterValues returnValue = null;
 			var query = new StringBuilder();
-			SQLiteCommand command;
 			query.Append("SELECT OFFSET, BYTES_TO_READ FROM REGISTERS WHERE MEMORY_BANK_ID = @memoryBankId");
 			query.Append(" AND MEMORY_BANK_MAJOR_VERSION = @memoryBankMajorVersion");
 			query.Append(" AND MEMORY_BANK_MINOR_VERSION = @memoryBankMinorVersion");
 			query.Append(" AND PARAMETER_NAME = @parameterName");
-			command = new SQLiteCommand(query.ToString(), _connection);
+			using SQLiteCommand command = new SQLiteCommand(query.ToString(), _connection);
 			command.Parameters.Add("@memoryBankId", System.Data.DbType.Int32);
 			command.Parameters["@memoryBankId"].Value = memoryBankId;
 			command.Parameters.Add("@memoryBankMajorVersion", System.Data.DbType.Int32);
@@ -147,7 +146,7 @@ namespace DatabaseHandler
 			command.Parameters["@memoryBankMinorVersion"].Value = memoryBankMinorVersion;
 			command.Parameters.Add("@parameterName", System.Data.DbType.String);
 			command.Parameters["@parameterName"].Value = parameterName;
-			SQLiteDataReader dr = command.ExecuteReader();
+			using SQLiteDataReader dr = command.ExecuteReader();
 
 			if (dr.Read())
 			{
@@ -170,18 +169,17 @@ namespace DatabaseHandler
 
 			ParameterValues returnValue = null;
 			var query = new StringBuilder();
-			SQLiteCommand command;
 			query.Append("SELECT OFFSET, BYTES_TO_READ FROM REGISTERS WHERE MEMORY_BANK_ID = @memoryBankId");
 			query.Append(" AND MEMORY_BANK_MAJOR_VERSION = @memoryBankMajorVersion");
 			query.Append(" AND PARAMETER_NAME = @parameterName");
-			command = new SQLiteCommand(query.ToString(), _connection);
+			using SQLiteCommand command = new SQLiteCommand(query.ToString(), _connection);
 			command.Parameters.Add("@memoryBankId", System.Data.DbType.Int32);
 			command.Parameters["@memoryBankId"].Value = memoryBankId;
 			command.Parameters.Add("@memoryBankMajorVersion", System.Data.DbType.Int32);
 			command.Parameters["@memoryBankMajorVersion"].Value = memoryBankMajorVersion;
 			command.Parameters.Add("@parameterName", System.Data.DbType.String);
 			command.Parameters["@parameterName"].Value = parameterName;
-			SQLiteDataReader dr = command.ExecuteReader();
+			using SQLiteDataReader dr = command.ExecuteReader();
 
 			if (dr.Read())
 			{

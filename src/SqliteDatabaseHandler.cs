@@ -78,8 +78,8 @@ namespace DatabaseHandler
         public DataTable GetDeviceIdAndDataContainerFile(string deviceName, string version, string protocol)
         {
             // Each lookup opens a reader on the single shared connection and closes it before
-            // returning. If a query throws, its reader stays open, because no lookup uses a using
-            // or finally block.
+            // returning. This lookup disposes its command and reader even when reading throws;
+            // in the others, a reader stays open if its query throws.
             CheckDatabaseConnection(this._connection);
 
             StringBuilder stringBuilder = new StringBuilder();
@@ -92,7 +92,7 @@ namespace DatabaseHandler
             stringBuilder.Append("AND DataContainer.ChipIdentificationVersion = :version ");
             stringBuilder.Append("AND Protocol = :Protocol;");
 
-            SQLiteCommand command = new SQLiteCommand(stringBuilder.ToString(), this._connection);
+            using SQLiteCommand command = new SQLiteCommand(stringBuilder.ToString(), this._connection);
 
             command.Parameters.Add(":deviceName", DbType.String);
             command.Parameters[":deviceName"].Value = deviceName;
@@ -108,7 +108,7 @@ namespace DatabaseHandler
             deviceIdAndDataContainer.Columns.Add("ID", typeof(int));
             deviceIdAndDataContainer.Columns.Add("DataFile", typeof(string));
             deviceIdAndDataContainer.Columns.Add("AccessLevel", typeof(int));
-            SQLiteDataReader reader = command.ExecuteReader();
+            using SQLiteDataReader reader = command.ExecuteReader();
             deviceIdAndDataContainer.Locale = CultureInfo.InvariantCulture;
 
             // Only the first matching row is used; any further device with the same name, version
