@@ -230,9 +230,9 @@ namespace DatabaseHandler
             stringBuilder.Append("AND CA.NotUsedAnymore=0 AND F.[Delete]=0 AND DCA.CapabilityAccessId=CA.Nr ");
             stringBuilder.Append("AND CA.AccessId=A.Nr AND A.AccessLevel=2 AND C.Nr = CA.CapabilityId;");
 
-            // SandDatabase reads the columns Feature, Version, AccessLevel, Value and Desig by
+            // ReadFeatureTable reads the columns Feature, Version, AccessLevel, Value and Desig by
             // name, so every query passed to it must return all five columns.
-            return SandDatabase(stringBuilder.ToString(), this._connection);
+            return ReadFeatureTable(stringBuilder.ToString(), this._connection);
         }
 
         /// <summary>
@@ -248,7 +248,7 @@ namespace DatabaseHandler
             // becomes 'O''X'.
             stringBuilder.Append(string.Format("SELECT A.Feature, B.Version, C.AccessLevel, H.Value, H.Desig FROM Feature as A, SoftFeature as B, Access as AC, DeviceCapability as C, Capability as D, CapabilityAccess as E, DeviceCapabilityAccess as F, DeviceCapabilityParameter as G LEFT OUTER JOIN Enumeration as H ON G.EnumId = H.Nr WHERE A.Nr=F.SoftFeatureId AND B.Nr=F.SoftFeatureId AND F.DeviceCapabilityId=C.Nr AND C.DeviceId={0} AND C.Protocol='{1}' AND E.NotUsedAnymore=0 AND A.[Delete]=0 AND F.CapabilityAccessId=E.Nr AND E.AccessId=AC.Nr AND C.Nr=G.DeviceCapabilityId AND E.CapabilityId=D.Nr ORDER BY C.Nr;", deviceId, protocol?.Replace("'", "''")));
 
-            return SandDatabase(stringBuilder.ToString(), this._connection);
+            return ReadFeatureTable(stringBuilder.ToString(), this._connection);
         }
 
         /// <summary>
@@ -886,12 +886,12 @@ namespace DatabaseHandler
         }
 
         /// <summary>
-        /// Sands the database.
+        /// Runs a feature query and reads its rows into a table.
         /// </summary>
         /// <param name="commandText">The command text.</param>
         /// <param name="connection">The connection.</param>
         /// <returns>The DataTable.</returns>
-        private static DataTable SandDatabase(string commandText, SQLiteConnection connection)
+        private static DataTable ReadFeatureTable(string commandText, SQLiteConnection connection)
         {
             CheckDatabaseConnection(connection);
 
