@@ -47,9 +47,7 @@ namespace DatabaseHandler
         /// </summary>
         public void ValidateDatabaseConnection()
         {
-            // Only this path is checked and opened; the DATABASE constant is not used here, so
-            // renaming the file means changing this literal.
-            string resourcePath = ResourcePath + @"database/database.db3";
+            string resourcePath = ResourcePath + "database/" + DATABASE;
 
             // Checking for the file first gives a clear FileNotFoundException, because SQLite
             // would otherwise create an empty database at a missing path.
