@@ -82,11 +82,10 @@ namespace DatabaseHandler
 
 			var returnValue = false;
 			var query = new StringBuilder();
-			SQLiteCommand command;
 			query.Append("SELECT IsSupported FROM MEMORY_BANKS WHERE MEMORY_BANK_ID = @memoryBankId");
 			query.Append(" AND MEMORY_BANK_MAJOR_VERSION = @memoryBankMajorVersion");
 			query.Append(" AND MEMORY_BANK_MINOR_VERSION = @memoryBankMinorVersion");
-			command = new SQLiteCommand(query.ToString(), _connection);
+			SQLiteCommand command = new SQLiteCommand(query.ToString(), _connection);
 			command.Parameters.Add("@memoryBankId", System.Data.DbType.Int32);
 			command.Parameters["@memoryBankId"].Value = memoryBankId;
 			command.Parameters.Add("@memoryBankMajorVersion", System.Data.DbType.Int32);
@@ -98,8 +97,7 @@ namespace DatabaseHandler
 			// Only the first matching row is read; any further duplicates are ignored.
 			if (dr.Read())
 			{
-				if (dr["IsSupported"].Equals(DBNull.Value)) { }
-				else
+				if (!dr["IsSupported"].Equals(DBNull.Value))
 					returnValue = true;
 			}
 
@@ -150,8 +148,7 @@ namespace DatabaseHandler
 
 			if (dr.Read())
 			{
-				if (dr["OFFSET"].Equals(DBNull.Value) || dr["BYTES_TO_READ"].Equals(DBNull.Value)) { }
-				else
+				if (!dr["OFFSET"].Equals(DBNull.Value) && !dr["BYTES_TO_READ"].Equals(DBNull.Value))
 					returnValue = new ParameterValues(Convert.ToInt32(dr["OFFSET"]), Convert.ToInt32(dr["BYTES_TO_READ"]));
 			}
 
@@ -183,8 +180,7 @@ namespace DatabaseHandler
 
 			if (dr.Read())
 			{
-				if (dr["OFFSET"].Equals(DBNull.Value) || dr["BYTES_TO_READ"].Equals(DBNull.Value)) { }
-				else
+				if (!dr["OFFSET"].Equals(DBNull.Value) && !dr["BYTES_TO_READ"].Equals(DBNull.Value))
 					returnValue = new ParameterValues(Convert.ToInt32(dr["OFFSET"]), Convert.ToInt32(dr["BYTES_TO_READ"]));
 			}
 

@@ -978,7 +978,6 @@ namespace DatabaseHandler
 
             if (this.CheckDeviceFeatureSupport(deviceId, feature))
             {
-                SQLiteCommand command;
                 bool dataExist = false;
                 StringBuilder stringBuilder = new StringBuilder();
                 stringBuilder.Append("SELECT Level.Nr, Level.Password FROM DeviceCapabilityAccessParameter, DeviceCapability, DeviceCapabilityAccess, CapabilityAccess, Access, Level ");
@@ -996,7 +995,7 @@ namespace DatabaseHandler
                 stringBuilder.Append("AND CapabilityAccess.AccessId = Access.Nr ");
                 stringBuilder.Append("AND Level.Nr = DeviceCapabilityAccessParameter.LevelId;");
 
-                command = new SQLiteCommand(stringBuilder.ToString(), this._connection);
+                SQLiteCommand command = new SQLiteCommand(stringBuilder.ToString(), this._connection);
                 command.Parameters.Add(":deviceId", DbType.Int16);
                 command.Parameters[":deviceId"].Value = deviceId;
                 command.Parameters.Add(":feature", DbType.String);
