@@ -11,7 +11,7 @@ namespace DatabaseHandler
     using Utility;
 
     /// <summary>
-    /// This class gives an interface to access the methods of the SqliteDatabaseClass.
+    /// Lazily created singleton holding one read-only connection to the device database.
     /// </summary>
     public sealed class SqliteDatabaseHandler : DatabaseHandlerBase, IDisposable, ISqliteDatabaseHandler
     {
